@@ -45,7 +45,7 @@ namespace NGSFDManager
 
             //folderpath gets saved to package.filename as a temporary save for project save
             Package.Filename = FolderPath;
-            FolderPath += @"\Motorola_Flash_Drive";
+            FolderPath += Path.DirectorySeparatorChar + "Motorola_Flash_Drive";
 
             if (Package.Rules.Count == 0)
                 return GlobalEnumerations.IOReturnCodes.NoError;
@@ -54,7 +54,7 @@ namespace NGSFDManager
                 "Staging_Files-M" + Package.Rules[0].Plugin.Firmware.Substring(1,
                 Package.Rules[0].Plugin.Firmware.IndexOf(@"-") - 1);
 
-            FolderPath = FolderPath + @"\" + strTargetPackageFolder;
+            FolderPath = FolderPath + Path.DirectorySeparatorChar + strTargetPackageFolder;
 
             //if the directory exists, just don't create a new one.. clean it first
             try
@@ -92,15 +92,15 @@ namespace NGSFDManager
 
                         if (File.Exists(r.Plugin.FilePaths[GlobalEnumerations.ScannerPluginFileTypes.firmwarefile]))
                         {
-                            if (!File.Exists(FolderPath + @"\" + strPlugin + ".STGDAT"))
-                                File.Copy(r.Plugin.FilePaths[GlobalEnumerations.ScannerPluginFileTypes.firmwarefile], FolderPath + @"\" + strPlugin + ".STGDAT");
+                            if (!File.Exists(FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGDAT"))
+                                File.Copy(r.Plugin.FilePaths[GlobalEnumerations.ScannerPluginFileTypes.firmwarefile], FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGDAT");
                         }
 
                         if (r.EnableConfigureScanner && File.Exists(r.ConfigFileSource))
                         {
-                            if (File.Exists(FolderPath + @"\" + strPlugin + ".STGCFG") ||
+                            if (File.Exists(FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGCFG") ||
                                 ConvertConfigToStaginConfig(r.ConfigFileSource,
-                                   FolderPath + @"\" + strPlugin + ".STGCFG",
+                                   FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGCFG",
                                    r.Plugin) == GlobalEnumerations.IOReturnCodes.NoError)
                                 continue;
                             else
@@ -112,10 +112,10 @@ namespace NGSFDManager
                         {
                             if (File.Exists(DefaultRuleDictionary[r.Id]))
                             {
-                                if (!File.Exists(FolderPath + @"\" + strPlugin + ".STGCFG"))
+                                if (!File.Exists(FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGCFG"))
                                 {
                                     if (ConvertConfigToStaginConfig(DefaultRuleDictionary[r.Id],
-                                       FolderPath + @"\" + strPlugin + ".STGCFG",
+                                       FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGCFG",
                                        r.Plugin) == GlobalEnumerations.IOReturnCodes.NoError)
                                         continue;
                                     else
@@ -143,7 +143,7 @@ namespace NGSFDManager
             //folderpath gets saved to package.filename as a temporary save for project save
             Package.Filename = FolderPath;
 
-            FolderPath += @"\Motorola_Flash_Drive";
+            FolderPath += Path.DirectorySeparatorChar + "Motorola_Flash_Drive";
 
             if (Package.Rules.Count == 0 || Package.IsStagingPackageComplete == false)
                 return GlobalEnumerations.IOReturnCodes.SFDFolderCorruptError;
@@ -153,7 +153,7 @@ namespace NGSFDManager
                 "Staging_Files-M" + Package.Rules[0].Plugin.Firmware.Substring(1,
                 Package.Rules[0].Plugin.Firmware.IndexOf(@"-") - 1);
 
-            FolderPath = FolderPath + @"\" + strTargetPackageFolder;
+            FolderPath = FolderPath + Path.DirectorySeparatorChar + strTargetPackageFolder;
 
             if (Directory.Exists(FolderPath))
                 return GlobalEnumerations.IOReturnCodes.PathAlreadyExistsError;
