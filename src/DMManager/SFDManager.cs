@@ -49,16 +49,16 @@ namespace NGSFDManager
 
             if (Package.Rules.Count == 0)
                 return GlobalEnumerations.IOReturnCodes.NoError;
-            //generate new folder location as FolderPath/Platform
-            string strTargetPackageFolder =
-                "Staging_Files-M" + Package.Rules[0].Plugin.Firmware.Substring(1,
-                Package.Rules[0].Plugin.Firmware.IndexOf(@"-") - 1);
-
-            FolderPath = FolderPath + Path.DirectorySeparatorChar + strTargetPackageFolder;
-
-            //if the directory exists, just don't create a new one.. clean it first
             try
             {
+                //generate new folder location as FolderPath/Platform
+                string strTargetPackageFolder =
+                    "Staging_Files-M" + Package.Rules[0].Plugin.Firmware.Substring(1,
+                    Package.Rules[0].Plugin.Firmware.IndexOf(@"-") - 1);
+
+                FolderPath = FolderPath + Path.DirectorySeparatorChar + strTargetPackageFolder;
+
+                //if the directory exists, just don't create a new one.. clean it first
                 if (Directory.Exists(FolderPath))
                 {
                     try
@@ -145,7 +145,8 @@ namespace NGSFDManager
 
             FolderPath += Path.DirectorySeparatorChar + "Motorola_Flash_Drive";
 
-            if (Package.Rules.Count == 0 || Package.IsStagingPackageComplete == false)
+            if (Package.Rules.Count == 0 || Package.IsStagingPackageComplete == false ||
+                object.ReferenceEquals(Package.Rules[0].Plugin, null) || Package.Rules[0].Plugin.Firmware.IndexOf(@"-") < 1)
                 return GlobalEnumerations.IOReturnCodes.SFDFolderCorruptError;
 
             //generate new folder location as FolderPath/Platform

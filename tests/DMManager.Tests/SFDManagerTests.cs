@@ -110,6 +110,12 @@ namespace DMManager.Tests
 
             package.Rules.Add(Rule(1, "PAAFNS00-001-R00", Config("broken", "<attrib_list/>")));
             Assert.Equal(GlobalEnumerations.IOReturnCodes.DirectoryCreationError, SFDManager.GetManager().SaveSFDPackage(package, folder, noDefaults));
+
+            //no platform in a first firmware without a dash, nor in a first rule without a plug-in
+            package.Rules.Insert(0, Rule(2, "NBRPUAAC", null));
+            Assert.Equal(GlobalEnumerations.IOReturnCodes.DirectoryCreationError, SFDManager.GetManager().SaveSFDPackage(package, folder, noDefaults));
+            package.Rules[0].Plugin = null;
+            Assert.Equal(GlobalEnumerations.IOReturnCodes.DirectoryCreationError, SFDManager.GetManager().SaveSFDPackage(package, folder, noDefaults));
         }
 
         [Fact]
@@ -125,6 +131,11 @@ namespace DMManager.Tests
             Assert.Equal(GlobalEnumerations.IOReturnCodes.NoError, SFDManager.GetManager().IsSDFFolderExist(package, folder));
             SFDManager.GetManager().SaveSFDPackage(package, folder, noDefaults);
             Assert.Equal(GlobalEnumerations.IOReturnCodes.PathAlreadyExistsError, SFDManager.GetManager().IsSDFFolderExist(package, folder));
+
+            package.Rules.Insert(0, Rule(2, "NBRPUAAC", null));
+            Assert.Equal(GlobalEnumerations.IOReturnCodes.SFDFolderCorruptError, SFDManager.GetManager().IsSDFFolderExist(package, folder));
+            package.Rules[0].Plugin = null;
+            Assert.Equal(GlobalEnumerations.IOReturnCodes.SFDFolderCorruptError, SFDManager.GetManager().IsSDFFolderExist(package, folder));
         }
     }
 }
