@@ -66,7 +66,7 @@ namespace NGSFDManager
                         Directory.Delete(FolderPath, true);
                     }
                     //if things go bad bail out
-                    catch (Exception exc)
+                    catch (Exception)
                     {
                         return GlobalEnumerations.IOReturnCodes.DirectoryCreationError;
                     }
@@ -127,7 +127,7 @@ namespace NGSFDManager
                 }
                 
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 return GlobalEnumerations.IOReturnCodes.DirectoryCreationError;
             }
