@@ -99,7 +99,7 @@ namespace NGSFDManager
                         if (r.EnableConfigureScanner && File.Exists(r.ConfigFileSource))
                         {
                             if (File.Exists(FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGCFG") ||
-                                ConvertConfigToStaginConfig(r.ConfigFileSource,
+                                ConvertConfigToStagingConfig(r.ConfigFileSource,
                                    FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGCFG",
                                    r.Plugin) == GlobalEnumerations.IOReturnCodes.NoError)
                                 continue;
@@ -114,7 +114,7 @@ namespace NGSFDManager
                             {
                                 if (!File.Exists(FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGCFG"))
                                 {
-                                    if (ConvertConfigToStaginConfig(DefaultRuleDictionary[r.Id],
+                                    if (ConvertConfigToStagingConfig(DefaultRuleDictionary[r.Id],
                                        FolderPath + Path.DirectorySeparatorChar + strPlugin + ".STGCFG",
                                        r.Plugin) == GlobalEnumerations.IOReturnCodes.NoError)
                                         continue;
@@ -164,7 +164,7 @@ namespace NGSFDManager
         #endregion
 
 
-        #region ConvertConfigToStaginConfig
+        #region ConvertConfigToStagingConfig
         /// <summary>
         /// does the hard work converting a given configuration file to a stage compliant configuration file
         /// </summary>
@@ -172,9 +172,9 @@ namespace NGSFDManager
         /// <param name="targetStagingConfigFile">where will the staging configuration file be located on the hard drive</param>
         /// <param name="plugIn">the plugin applicable to the src/tgt configuration files</param>
         /// <returns>IOReturnCodes noerror on success</returns>
-        private GlobalEnumerations.IOReturnCodes ConvertConfigToStaginConfig(string sourceConfigFile,
-                                                                            string targetStagingConfigFile,
-                                                                            ScannerPlugInVersion plugIn)
+        private GlobalEnumerations.IOReturnCodes ConvertConfigToStagingConfig(string sourceConfigFile,
+                                                                             string targetStagingConfigFile,
+                                                                             ScannerPlugInVersion plugIn)
         {
             //open the configuration file as an XmlDocument
             //set the local variables for use later in the routine
